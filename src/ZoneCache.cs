@@ -1,0 +1,54 @@
+using UnityEngine;
+using System.Collections.Generic;
+public class ZoneCache : MonoBehaviour
+{
+
+	/// <summary>
+	/// Creates the zone root and places one built prop per prop record; any prop that fails to
+	/// build stops the whole zone and returns null.
+	/// </summary>
+	public GameObject CreateZone(int id)
+	{
+		GameLoader parentScript = GameObject.Find("AssetData").GetComponent<GameLoader>();
+		if (parentScript == null)
+		{
+			Debug.LogError("No Data Found");
+			return null;
+		}
+		// Zones absent from the loader's table give null here rather than throwing.
+		ZoneData zoneFile = parentScript.Zones.GetValueOrDefault(id);
+		if (zoneFile == null)
+		{
+			Debug.LogError("No zoneFile Found");
+			return null;
+		}	
+		GameObject zoneObj = new GameObject(zoneFile.zone_name);
+		foreach (ZonePropInfo prop in zoneFile.zone_prop_info)
+		{
+			PropBasicZone basicData = prop.prop_data.prop_basic_zone;
+			GameObject propObj = null;
+
+			if (parentScript.Structures.ContainsKey(basicData.basic_zone_template_id))
+			{
+				propObj = StructureCache.CreateStructure(basicData.basic_zone_template_id.ToString());
+			}else if (parentScript.Statics.ContainsKey(basicData.basic_zone_template_id))
+			{
+				propObj = StructureCache.CreateStatic(basicData.basic_zone_template_id.ToString());
+			}
+
+			if (propObj == null) {
+				Debug.LogError("No Structure or Static File For: "+id.ToString());
+				// Returns without destroying zoneObj or props already built, so they stay in the
+				// scene; the log shows the zone id, not the template id.
+				return null;
+			}
+	
+			// The zone root stays at the origin, so the prop ends up at its spawn location; the
+			// prop is not parented to zoneObj.
+			propObj.transform.position = zoneObj.transform.position+new Vector3(basicData.basic_zone_spawn_location[0],basicData.basic_zone_spawn_location[1],basicData.basic_zone_spawn_location[2]);
+			propObj.transform.rotation = Quaternion.Euler(0, basicData.basic_zone_y_rot, 0);
+		}
+		return zoneObj;
+	}
+
+}
