@@ -1,8 +1,6 @@
 using UnityEngine;
 using Mirror;
 using Newtonsoft.Json.Linq;
-using UMA;
-using UMA.CharacterSystem;
 using Newtonsoft.Json;
 
 /// <summary>

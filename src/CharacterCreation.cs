@@ -476,9 +476,8 @@ public class CharacterCreation : MonoBehaviour
     }
 
     /// <summary>
-    /// The displayed value adds a second class adjustment on top of the one already in stats, and
-    /// its table does not match calculateStats. For example a Human Fighter with no changes stores
-    /// Strength 45 but shows 50.
+    /// The displayed value is the one stored in stats, which already holds the class shift; for
+    /// example a Human Fighter with no changes shows Strength 45.
     /// </summary>
     private int getStatCurrent(string stat)
     {
@@ -567,7 +566,7 @@ public class CharacterCreation : MonoBehaviour
                 break;
         }
 
-        return output + additions;
+        return output;
     }
     private int getStatMax(string stat)
     {

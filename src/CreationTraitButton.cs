@@ -1,4 +1,3 @@
-using Mirror.RemoteCalls;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

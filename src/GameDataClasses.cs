@@ -207,3 +207,77 @@ public class PropBasicZone
     /// </summary>
     [JsonProperty("basic_zone_y_rot")] public float basic_zone_y_rot;
 }
+
+[Serializable]
+public class StructureData
+{
+    [JsonProperty("obj_name")] public string obj_name;
+    /// <summary>
+    /// Each level value is the id of the render record that draws that level.
+    /// </summary>
+    [JsonProperty("structure_levels")] public StructureLevel[] structure_levels;
+}
+
+[Serializable]
+public class StructureLevel
+{
+    [JsonProperty("level_value")] public int level_value;
+}
+
+[Serializable]
+public class StaticData
+{
+    [JsonProperty("obj_name")] public string obj_name;
+    [JsonProperty("obj_render_object")] public int obj_render_object;
+}
+
+[Serializable]
+public class RenderData
+{
+    [JsonProperty("render_has_texture_set")] public bool render_has_texture_set;
+    [JsonProperty("render_template")] public RenderTemplate render_template;
+    [JsonProperty("render_texture_set")] public RenderTextureSet[] render_texture_set;
+    [JsonProperty("render_has_loc")] public int render_has_loc;
+    [JsonProperty("render_loc")] public float[] render_loc;
+    [JsonProperty("render_children")] public List<int> render_children;
+}
+
+[Serializable]
+public class RenderTemplate
+{
+    [JsonProperty("template_mesh")] public TemplateMesh template_mesh;
+}
+
+[Serializable]
+public class TemplateMesh
+{
+    [JsonProperty("mesh_set")] public MeshSetEntry[] mesh_set;
+}
+
+[Serializable]
+public class MeshSetEntry
+{
+    [JsonProperty("polymesh_id")] public int polymesh_id;
+}
+
+[Serializable]
+public class RenderTextureSet
+{
+    [JsonProperty("texture_data")] public RenderTextureData texture_data;
+}
+
+[Serializable]
+public class RenderTextureData
+{
+    [JsonProperty("texture_id")] public int texture_id;
+    [JsonProperty("texture_transparent")] public string texture_transparent;
+}
+
+[Serializable]
+public class MeshData
+{
+    [JsonProperty("mesh_vertices")] public float[][] mesh_vertices;
+    [JsonProperty("mesh_uv")] public float[][] mesh_uv;
+    [JsonProperty("mesh_normals")] public float[][] mesh_normals;
+    [JsonProperty("mesh_indices")] public int[] mesh_indices;
+}

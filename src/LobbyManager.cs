@@ -1,7 +1,6 @@
 using Mirror.Authenticators;
 using Steamworks;
 using System.Collections.Generic;
-using UMA.CharacterSystem;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -135,10 +134,11 @@ public class LobbyManager : MonoBehaviour
     {
         foreach (GameObject go in buttons)
         {
-            // Destroy takes effect at end of frame and buttons is never cleared, so the old
-            // entries stay in the list and are counted in the height below.
+            // Destroy takes effect at end of frame; the list is emptied so only the new buttons
+            // are counted in the height below.
             Destroy(go);
         }
+        buttons.Clear();
 
         foreach (CharacterHandler.CharacterData data in characters)
         {

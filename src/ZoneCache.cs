@@ -37,9 +37,9 @@ public class ZoneCache : MonoBehaviour
 			}
 
 			if (propObj == null) {
-				Debug.LogError("No Structure or Static File For: "+id.ToString());
+				Debug.LogError("No Structure or Static File For: "+basicData.basic_zone_template_id.ToString());
 				// Returns without destroying zoneObj or props already built, so they stay in the
-				// scene; the log shows the zone id, not the template id.
+				// scene.
 				return null;
 			}
 	

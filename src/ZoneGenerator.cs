@@ -229,6 +229,7 @@ public class ZoneGenerator : MonoBehaviour
 
         // Layers
         List<TerrainLayer> layers = new List<TerrainLayer>();
+        List<List<double>> layerEntries = new List<List<double>>();
         if (zoneData.zone_textures != null)
         {
             for (int layerIndex = 0; layerIndex < zoneData.zone_textures.Count; layerIndex++)
@@ -239,6 +240,7 @@ public class ZoneGenerator : MonoBehaviour
                 if (layer != null)
                 {
                     layers.Add(layer);
+                    layerEntries.Add(zoneData.zone_textures[layerIndex]);
                 }
                 else
                 {
@@ -277,11 +279,11 @@ public class ZoneGenerator : MonoBehaviour
                 float totalWeight = 0f;
                 float[] weights = new float[layers.Count];
 
-                // Index i is a layer index but reads zone_textures[i]; once an entry has been
-                // skipped, later layers take their height ranges from the wrong entry.
+                // Each layer takes its height range from the entry that made it, so a skipped entry
+                // does not shift the later layers.
                 for (int i = 0; i < layers.Count; i++)
                 {
-                    var texEntry = zoneData.zone_textures[i];
+                    var texEntry = layerEntries[i];
                     float minVal = (float)texEntry[1];
                     float maxVal = (float)texEntry[2];
                     float maxOpacity = (float)texEntry[5];
@@ -314,12 +316,11 @@ public class ZoneGenerator : MonoBehaviour
 }
 
     /// <summary>
-    /// Needs at least five values; index 5 is read later by the splat loop, so an entry of exactly
-    /// five throws there.
+    /// Needs at least six values, since the splat loop reads index 5.
     /// </summary>
     private static TerrainLayer CreateTerrainLayer(double[] texData)
     {
-        if (texData == null || texData.Length < 5)
+        if (texData == null || texData.Length < 6)
         {
             Debug.LogWarning("Invalid texture entry, cannot create TerrainLayer.");
             return null;
@@ -389,9 +390,8 @@ public class ZoneGenerator : MonoBehaviour
             if (ah == null)
             {
                 Debug.LogError("NO PROP FOUND FOR ID: " + prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString());
-                // Returns instead of continuing, so the first unresolved id stops all remaining
-                // props from being placed.
-                return;
+                // Skipped, so the remaining props are still placed.
+                continue;
                 
             }
             float propRotation = prop.prop_data.prop_basic_zone.basic_zone_y_rot;
