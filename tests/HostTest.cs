@@ -46,17 +46,29 @@ public abstract class HostTest : IDisposable
         Frames(1);
     }
 
-    /// <summary>
-    /// Saves characters for the signed-in account, starts the lobby and lets the client connect, as
-    /// it does once five seconds have passed.
-    /// </summary>
-    protected void ConnectWith(params string[] characters)
+    protected void SaveCharacters(params string[] characters)
     {
         Directory.CreateDirectory(ServerData);
         File.WriteAllLines(Path.Combine(ServerData, SteamId + ".txt"), characters);
-        StartLobby();
+    }
+
+    /// <summary>
+    /// Moves the last connection attempt five seconds back, as if they had passed.
+    /// </summary>
+    protected static void PassFiveSeconds()
+    {
         typeof(SteamManagement).GetField("lastAttempt", BindingFlags.Instance | BindingFlags.NonPublic)
             .SetValue(Find<SteamManagement>("SteamManagement"), DateTime.Now.AddSeconds(-5));
+    }
+
+    /// <summary>
+    /// The lobby with these characters saved for the account, once the client has connected.
+    /// </summary>
+    protected void ConnectWith(params string[] characters)
+    {
+        SaveCharacters(characters);
+        StartLobby();
+        PassFiveSeconds();
         Frames(5);
     }
 
