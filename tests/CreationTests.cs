@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -17,9 +18,8 @@ public class CreationTests : HostTest
         Run("click NewCharacter", "show");
     }
 
-    static int[] Stats(string table)
+    static int[] Stats(Dictionary<string, int> values)
     {
-        var values = table == "max" ? Creation.statsMax : Creation.stats;
         return new[] { "Strength", "Dexterity", "Constitution", "Intelligence", "Spirit" }.Select(stat => values[stat]).ToArray();
     }
 
@@ -87,8 +87,8 @@ public class CreationTests : HostTest
         Run("click " + race);
 
         Assert.Equal(points, Creation.AvailablePoints);
-        Assert.Equal(stats, Stats("current"));
-        Assert.Equal(caps, Stats("max"));
+        Assert.Equal(stats, Stats(Creation.stats));
+        Assert.Equal(caps, Stats(Creation.statsMax));
         Assert.Equal(stats.Select(stat => stat - 5), new[] { "Strength", "Dexterity", "Constitution", "Intelligence", "Spirit" }.Select(stat => Creation.statsMin[stat]));
     }
 
@@ -101,8 +101,8 @@ public class CreationTests : HostTest
         OpenCreation();
         Run("click " + characterClass);
 
-        Assert.Equal(stats, Stats("current"));
-        Assert.Equal(new[] { 100, 100, 100, 100, 100 }, Stats("max"));
+        Assert.Equal(stats, Stats(Creation.stats));
+        Assert.Equal(new[] { 100, 100, 100, 100, 100 }, Stats(Creation.statsMax));
         Assert.Equal(30, Creation.AvailablePoints);
     }
 

@@ -90,6 +90,11 @@ public abstract class HostTest : IDisposable
         return GameObject.Find(name).GetComponent<T>();
     }
 
+    protected static GameObject[] Active(string name)
+    {
+        return EngineHost.ActiveObjects().Where(gameObject => gameObject.name == name).ToArray();
+    }
+
     protected static string Text(string name)
     {
         return Find<UnityEngine.UI.Text>(name).text;

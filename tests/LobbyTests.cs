@@ -24,11 +24,6 @@ public class LobbyTests : HostTest
         get { return Find<SteamAuthenticator>("NetworkManager"); }
     }
 
-    static GameObject[] Active(string name)
-    {
-        return EngineHost.ActiveObjects().Where(gameObject => gameObject.name == name).ToArray();
-    }
-
     [Fact]
     public void SteamSignInShowsTheAccountAndSetsTheCredentials()
     {

@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
+using Assembler = ShadowbaneAssembler;
 
 public class WorldTests : HostTest
 {
@@ -181,7 +182,7 @@ public class WorldTests : HostTest
         generator.GenerateTerrainObjects(Find<GameLoader>("AssetData").Zones[1], generator.transform);
         Terrain terrain = Find<Terrain>("Placeholder Vale Terrain");
 
-        GameObject[] boulders = EngineHost.ActiveObjects().Where(gameObject => gameObject.name == "Boulder").ToArray();
+        GameObject[] boulders = Active("Boulder");
         Assert.Equal(2, boulders.Length);
         foreach (GameObject boulder in boulders)
         {
@@ -191,7 +192,7 @@ public class WorldTests : HostTest
             Assert.InRange(position.z, 0f, 128f);
             Assert.Equal(terrain.SampleHeight(position), position.y, 3);
         }
-        Transform tower = EngineHost.ActiveObjects().Where(gameObject => gameObject.name == "Watchtower").Last().transform;
+        Transform tower = Active("Watchtower").Last().transform;
         AssertNear(new Vector3(10, 0, 5), tower.position);
         Assert.Equal(0.5f * Mathf.Rad2Deg + 180f, tower.eulerAngles.y, 3);
     }
@@ -199,35 +200,35 @@ public class WorldTests : HostTest
     [Fact]
     public void AssemblerBuildsStaticsStructuresItemsAndRunesFromTheirFiles()
     {
-        GameObject boulder = ShadowbaneAssembler.CreateStatic("2000");
+        GameObject boulder = Assembler.CreateStatic("2000");
         Assert.Equal(("Boulder", 4, 6), (boulder.name, boulder.GetComponent<MeshFilter>().mesh.vertices.Length, boulder.GetComponent<MeshFilter>().mesh.triangles.Length));
         AssertNear(new Vector3(10, 0, 5), boulder.transform.position);
         AssertNear(new Vector3(11, 2, 5), boulder.transform.GetChild(0).position);
         Assert.Empty(boulder.GetComponentsInChildren<MeshCollider>());
 
-        GameObject tower = ShadowbaneAssembler.CreateStructure("3000");
+        GameObject tower = Assembler.CreateStructure("3000");
         Transform level = tower.transform.GetChild(0);
         Assert.Equal(("Watchtower", "30", "31"), (tower.name, level.name, level.GetChild(0).name));
         AssertNear(new Vector3(0, 4, 0), level.GetChild(0).position);
         Assert.True(level.GetComponent<MeshCollider>().convex);
         Assert.Same(level.GetComponent<MeshFilter>().mesh, level.GetComponent<MeshCollider>().sharedMesh);
 
-        GameObject sword = ShadowbaneAssembler.CreateItem("4000");
+        GameObject sword = Assembler.CreateItem("4000");
         Assert.Equal("Short Sword", sword.name);
         AssertNear(new Vector3(0, 1, 0), sword.transform.position);
 
-        ShadowbaneAssembler.RuneFile rune = ShadowbaneAssembler.GetRuneJson("5000");
+        Assembler.RuneFile rune = Assembler.GetRuneJson("5000");
         Assert.Equal(("Human Male", "Character", "Male", 1), (rune.obj_name, rune.rune_type, rune.rune_sub_type, rune.rune_skeleton));
         Assert.Equal(new[] { 40 }, rune.rune_body_parts);
 
-        Assert.Null(ShadowbaneAssembler.CreateStatic("9999"));
-        Assert.Null(ShadowbaneAssembler.CreateItem("9999"));
+        Assert.Null(Assembler.CreateStatic("9999"));
+        Assert.Null(Assembler.CreateItem("9999"));
     }
 
     [Fact]
     public void OnlyAlphaPicksTheLeavesShaderAndAMissingTextureLeavesNone()
     {
-        foreach (Func<int, string, Material> getMaterial in new Func<int, string, Material>[] { ShadowbaneAssembler.GetMaterial, StructureCache.GetMaterial })
+        foreach (Func<int, string, Material> getMaterial in new Func<int, string, Material>[] { Assembler.GetMaterial, StructureCache.GetMaterial })
         {
             Material leaves = getMaterial(103, "ALPHA");
             Assert.Equal(("Nature/Tree Creator Leaves", "103", TextureWrapMode.Repeat), (leaves.shader.name, leaves.mainTexture.name, leaves.mainTexture.wrapMode));
@@ -243,7 +244,7 @@ public class WorldTests : HostTest
         OwnResources(("COBJECTS/STATIC/2001", "{ \"obj_name\": \"Broken\", \"obj_scale\": [ 1, 1, 1 ], \"obj_render_object\": 20, \"obj_icon\": 0, \"static_collision_detect\": false }"),
             ("MESH/1", "{ \"mesh_start_point\": [ 0, 0, 0 ], \"mesh_end_point\": [ 0, 0, 0 ], \"mesh_ref_point\": [ 0, 0, 0 ], \"mesh_distance\": 0, \"mesh_vertices\": [ [ 0, 0, 0 ], [ 1, 0, 0 ] ], \"mesh_normals\": [], \"mesh_uv\": [], \"mesh_indices\": [ 0, 1, 2 ], \"mesh_extra_indices\": [] }"));
         GameObject broken = null;
-        string printed = Capture(() => broken = ShadowbaneAssembler.CreateStatic("2001"));
+        string printed = Capture(() => broken = Assembler.CreateStatic("2001"));
 
         Assert.Contains("Failed setting triangles", printed);
         Assert.Equal(2, broken.GetComponent<MeshFilter>().mesh.vertices.Length);
@@ -282,7 +283,7 @@ public class WorldTests : HostTest
         ZoneCache cache = new GameObject("ZoneCache", typeof(ZoneCache)).GetComponent<ZoneCache>();
 
         Assert.Equal("Placeholder Vale", cache.CreateZone(1).name);
-        Transform tower = EngineHost.ActiveObjects().Where(gameObject => gameObject.name == "Watchtower").Last().transform;
+        Transform tower = Active("Watchtower").Last().transform;
         AssertNear(new Vector3(10, 0, 5), tower.position);
         Assert.Equal(0.5f, tower.eulerAngles.y, 3);
 

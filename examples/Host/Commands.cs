@@ -37,7 +37,7 @@ public static class Commands
                 Button button = Target(words)?.GetComponent<Button>();
                 if (button == null)
                 {
-                    output = "No active button " + line.Substring(6) + "\n";
+                    output = "No active button " + string.Join(" ", words.Skip(1)) + "\n";
                 }
                 else if (!button.interactable)
                 {
@@ -141,13 +141,13 @@ public static class Commands
         StringBuilder text = new StringBuilder();
         foreach (GameObject gameObject in EngineHost.ActiveObjects())
         {
-            List<string> parts = new List<string>();
-            for (Transform part = gameObject.transform; part != null; part = part.parent)
-            {
-                parts.Insert(0, part.name);
-            }
-            parts = new List<string> { string.Join("/", parts) };
             Transform transform = gameObject.transform;
+            string path = gameObject.name;
+            for (Transform parent = transform.parent; parent != null; parent = parent.parent)
+            {
+                path = parent.name + "/" + path;
+            }
+            List<string> parts = new List<string> { path };
             if (!transform.position.Equals(Vector3.zero))
             {
                 parts.Add("at " + transform.position);

@@ -199,8 +199,7 @@ namespace UnityEngine
 
     public enum LODFadeMode
     {
-        None,
-        CrossFade
+        None
     }
 
     public struct LOD
