@@ -35,7 +35,7 @@ namespace UnityEngine
             Time.time += deltaTime;
             Mirror.NetworkLoop.EarlyUpdate();
 
-            List<MonoBehaviour> behaviours = ActiveObjects().SelectMany(gameObject => gameObject.components.OfType<MonoBehaviour>()).ToList();
+            List<MonoBehaviour> behaviours = Scripts();
             foreach (MonoBehaviour behaviour in behaviours.Where(behaviour => !behaviour.started))
             {
                 if (Running(behaviour))
@@ -47,11 +47,8 @@ namespace UnityEngine
             Send(behaviours.Where(behaviour => behaviour.started), "Update");
             foreach (Routine routine in routines.ToArray())
             {
-                if (routine.owner.gameObject.destroyed || !routine.owner.gameObject.activeInHierarchy)
-                {
-                    routines.Remove(routine);
-                }
-                else if (routine.lastFrame < frame && Time.time >= routine.resumeAt && !Step(routine))
+                bool stopped = routine.owner.gameObject.destroyed || !routine.owner.gameObject.activeInHierarchy;
+                if (stopped || (routine.lastFrame < frame && Time.time >= routine.resumeAt && !Step(routine)))
                 {
                     routines.Remove(routine);
                 }
@@ -101,7 +98,12 @@ namespace UnityEngine
         /// </summary>
         public static void Quit()
         {
-            Send(ActiveObjects().SelectMany(gameObject => gameObject.components.OfType<MonoBehaviour>()).ToList(), "OnApplicationQuit");
+            Send(Scripts(), "OnApplicationQuit");
+        }
+
+        static List<MonoBehaviour> Scripts()
+        {
+            return ActiveObjects().SelectMany(gameObject => gameObject.components.OfType<MonoBehaviour>()).ToList();
         }
 
         /// <summary>
