@@ -167,7 +167,8 @@ public class CharacterCreation : MonoBehaviour
                 if (TraitManager.Runes.TryGetValue(rune, out Rune foundRune) && foundRune != null)
                 {
                     // allowed reads stats, which at this point still hold values from the previous
-                    // calculation, so a stat requirement is checked against the earlier build.
+                    // calculation; the check after the new stats are stored drops what they no
+                    // longer allow.
                     if (allowed(foundRune) == false)
                     {
                         removals.Add(rune);
@@ -450,6 +451,12 @@ public class CharacterCreation : MonoBehaviour
         statsMin.Add("Constitution", Constitution - 5);
         statsMin.Add("Intelligence", Intelligence - 5);
         statsMin.Add("Spirit", Spirit - 5);
+
+        if (runesApplied.Exists(rune => TraitManager.Runes.TryGetValue(rune, out Rune foundRune) && foundRune != null && allowed(foundRune) == false))
+        {
+            calculateStats();
+            return;
+        }
 
         UpdateVisual();
     }

@@ -181,6 +181,10 @@ public class CreationTests : HostTest
         Run("click Mage");
         Assert.Empty(Creation.runesApplied);
         Assert.Equal((30, 45), (Creation.AvailablePoints, Creation.stats["Spirit"]));
+
+        Run("click Rogue", "click Keen Mind", "click Fighter");
+        Assert.Empty(Creation.runesApplied);
+        Assert.Equal((30, 35), (Creation.AvailablePoints, Creation.stats["Intelligence"]));
     }
 
     [Theory]
