@@ -53,7 +53,7 @@ class ShadowbaneAssembler : MonoBehaviour
 
         // The flag is compared as the number 1. When it is absent, render_loc stays Vector3.zero,
         // so children are placed relative to the parent's origin.
-        if ((int)json["render_has_loc"] == 1) // Only set position if exists
+        if ((int?)json["render_has_loc"] == 1) // Only set position if exists
             renderObject.render_loc = new Vector3(
                 (float)json["render_loc"][0],
                 (float)json["render_loc"][1],

@@ -98,7 +98,10 @@ public class StructureCache : MonoBehaviour
 			foreach (int child in renderFile.render_children)
 			{
 				RenderData subRenderFile = parentScript.Renders.GetValueOrDefault(child);
-				// The child render lookup is not null-checked, so an unknown child id throws here.
+				// A child id with no render record is skipped, as a level without one is.
+				if (subRenderFile == null) {
+					continue;
+				}
 				MeshData subRenderMeshData = parentScript.Meshes.GetValueOrDefault(subRenderFile.render_template.template_mesh.mesh_set[0].polymesh_id); 
 				  
 				if (subRenderFile.render_has_texture_set) { 
@@ -238,6 +241,9 @@ public class StructureCache : MonoBehaviour
 		foreach (int child in renderFile.render_children)
 		{
 			RenderData subRenderFile = parentScript.Renders.GetValueOrDefault(child);
+			if (subRenderFile == null) {
+				continue;
+			}
 			MeshData subRenderMeshData = parentScript.Meshes.GetValueOrDefault(subRenderFile.render_template.template_mesh.mesh_set[0].polymesh_id); 
 			  
 			if (subRenderFile.render_has_texture_set) { 
@@ -344,10 +350,10 @@ public class StructureCache : MonoBehaviour
 
 		// One LOD with all renderers at full visibility, then an empty one
 		LOD[] lods = new LOD[2];
-		// A screen height of 1.0 for the only populated level means culling starts as soon as the
-		// object fills less than the whole screen height.
-		lods[0] = new LOD(1.0f, renderers);   // 100% detail at close range
-		lods[1] = new LOD(0.0f, new Renderer[0]); // Beyond 100%, no renderers
+		// The populated level holds down to 1% of the screen height; below that the object is
+		// culled.
+		lods[0] = new LOD(0.01f, renderers);   // Full detail down to 1% of the screen height
+		lods[1] = new LOD(0.0f, new Renderer[0]); // Below 1%, no renderers
 
 		lodGroup.SetLODs(lods);
 

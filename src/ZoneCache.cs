@@ -23,6 +23,7 @@ public class ZoneCache : MonoBehaviour
 			return null;
 		}	
 		GameObject zoneObj = new GameObject(zoneFile.zone_name);
+		List<GameObject> builtProps = new List<GameObject>();
 		foreach (ZonePropInfo prop in zoneFile.zone_prop_info)
 		{
 			PropBasicZone basicData = prop.prop_data.prop_basic_zone;
@@ -38,10 +39,15 @@ public class ZoneCache : MonoBehaviour
 
 			if (propObj == null) {
 				Debug.LogError("No Structure or Static File For: "+basicData.basic_zone_template_id.ToString());
-				// Returns without destroying zoneObj or props already built, so they stay in the
+				// The zone root and the props already built are destroyed, so nothing stays in the
 				// scene.
+				Destroy(zoneObj);
+				foreach (GameObject builtProp in builtProps) {
+					Destroy(builtProp);
+				}
 				return null;
 			}
+			builtProps.Add(propObj);
 	
 			// The zone root stays at the origin, so the prop ends up at its spawn location; the
 			// prop is not parented to zoneObj.

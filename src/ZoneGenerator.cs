@@ -29,7 +29,7 @@ public class ZoneGenerator : MonoBehaviour
 
 
     /// <summary>
-    /// Terrain and water failures are swallowed by the catch, but a missing zone file returns
+    /// Terrain and water failures are logged by the catch, but a missing zone file returns
     /// before props and terraform run.
     /// </summary>
     void LoadZone(int id)
@@ -75,6 +75,7 @@ public class ZoneGenerator : MonoBehaviour
             }
             catch(Exception e)
             {
+                Debug.Log(" FAILED TO BUILD TERRAIN OR WATER FOR ZONE: " + zoneData.zone_name);
             }
         }
         else
@@ -160,6 +161,11 @@ public class ZoneGenerator : MonoBehaviour
         {
             PropBasicZone propData = prop.prop_data.prop_basic_zone;
             GameObject goo = ShadowbaneAssembler.CreateStructure(propData.basic_zone_template_id.ToString());
+            // An id with no structure file is skipped, so the remaining props are still placed.
+            if (goo == null)
+            {
+                continue;
+            }
             goo.transform.position = transform.position + new Vector3(propData.basic_zone_spawn_location[0], 0, propData.basic_zone_spawn_location[2]);
             // Radians to degrees plus a half turn, e.g. 0.5 rad becomes about 28.6 + 180 = 208.6
             // degrees.
@@ -365,7 +371,8 @@ public class ZoneGenerator : MonoBehaviour
     }
 
     /// <summary>
-    /// Later matches win: an id found under STRUCTURE or ASSETSTRUCTURE overrides a STATIC match.
+    /// Later matches win: an id found under STRUCTURE or ASSETSTRUCTURE overrides a STATIC match,
+    /// and the object built before is destroyed.
     /// </summary>
     static void populateProps(ZoneData zoneData,Transform zone)
     {
@@ -379,11 +386,19 @@ public class ZoneGenerator : MonoBehaviour
 
             if (Resources.Load<TextAsset>("COBJECTS/STRUCTURE/" + prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString()) != null)
             {
+                if (ah != null)
+                {
+                    Destroy(ah);
+                }
                 ah = ShadowbaneAssembler.CreateStructure(prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString());
             }
 
             if (Resources.Load<TextAsset>("COBJECTS/ASSETSTRUCTURE/" + prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString()) != null)
             {
+                if (ah != null)
+                {
+                    Destroy(ah);
+                }
                 ah = ShadowbaneAssembler.CreateStructure(prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString());
             }
 
@@ -500,15 +515,14 @@ public class ZoneGenerator : MonoBehaviour
     }
 
     /// <summary>
-    /// Waits up to 10 seconds of frame time for Terrain.activeTerrain; that may be any active
-    /// terrain, not necessarily this zone's.
+    /// Waits up to 10 seconds of frame time for this zone's own terrain, the one under this object.
     /// </summary>
     private IEnumerator WaitForTerrainAndTerraform(ZoneData zoneData,Vector3 worldPos, float sizeX, float sizeZ, float height)
     {
         float timeout = 10f; // Max wait time in seconds
         float timer = 0f;
 
-        Terrain activeTerrain = Terrain.activeTerrain;
+        Terrain activeTerrain = GetComponentInChildren<Terrain>();
 
         // Keep checking until terrain exists or timeout = 10 seconds
         while (activeTerrain == null && timer < timeout)
@@ -516,7 +530,7 @@ public class ZoneGenerator : MonoBehaviour
             Debug.Log("No active Terrain found when attempting to terraform for Zone: " + zoneData.zone_name);
             timer += Time.deltaTime;
             yield return null;
-            activeTerrain = Terrain.activeTerrain;
+            activeTerrain = GetComponentInChildren<Terrain>();
         }
 
         if (activeTerrain == null)

@@ -159,6 +159,12 @@ public class WorldTests : HostTest
         Assert.True(heights[256, 255] > 0f);
         Assert.True(heights[127, 300] > 0f);
         Assert.True(heights[384, 300] > 0f);
+
+        ZoneGenerator other = new GameObject("Other Zone", typeof(ZoneGenerator)).GetComponent<ZoneGenerator>();
+        other.transform.position = new Vector3(300, 0, 0);
+        (other.loadID, other.applyTerraform) = (2, true);
+        Frames(1);
+        Assert.Equal(0f, other.GetComponentInChildren<Terrain>().terrainData.GetHeights(0, 0, 513, 513)[256, 400]);
     }
 
     [Fact]
@@ -179,7 +185,9 @@ public class WorldTests : HostTest
     {
         LoadWorld(1);
         ZoneGenerator generator = Find<ZoneGenerator>("Zone");
-        generator.GenerateTerrainObjects(Find<GameLoader>("AssetData").Zones[1], generator.transform);
+        ZoneData zone = Find<GameLoader>("AssetData").Zones[1];
+        zone.zone_prop_info = zone.zone_prop_info.Prepend(JsonConvert.DeserializeObject<ZonePropInfo>(Prop(9999, "1, 0, 1", 0))).ToArray();
+        generator.GenerateTerrainObjects(zone, generator.transform);
         Terrain terrain = Find<Terrain>("Placeholder Vale Terrain");
 
         GameObject[] boulders = Active("Boulder");
@@ -200,6 +208,10 @@ public class WorldTests : HostTest
     [Fact]
     public void AssemblerBuildsStaticsStructuresItemsAndRunesFromTheirFiles()
     {
+        OwnResources(("RENDER/22", File.ReadAllText(Path.Combine(Repository, "Assets", "Resources", "RENDER", "21.json")).Replace("\"render_has_loc\": 1,", "")),
+            ("COBJECTS/STATIC/2002", "{ \"obj_name\": \"Pebble\", \"obj_scale\": [ 1, 1, 1 ], \"obj_render_object\": 22, \"obj_icon\": 0, \"static_collision_detect\": false }"));
+        AssertNear(Vector3.zero, Assembler.CreateStatic("2002").transform.position);
+
         GameObject boulder = Assembler.CreateStatic("2000");
         Assert.Equal(("Boulder", 4, 6), (boulder.name, boulder.GetComponent<MeshFilter>().mesh.vertices.Length, boulder.GetComponent<MeshFilter>().mesh.triangles.Length));
         AssertNear(new Vector3(10, 0, 5), boulder.transform.position);
