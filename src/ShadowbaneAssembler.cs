@@ -36,7 +36,6 @@ class ShadowbaneAssembler : MonoBehaviour
 
         JObject json = JObject.Parse(jsonFile.text);
         RenderFile renderObject = new RenderFile();
-        JArray loc = (JArray)json["render_loc"];
 
         // --- Mesh & transform data ---
         renderObject.template_has_mesh = (bool)json["render_template"]["template_has_mesh"];
@@ -338,28 +337,28 @@ class ShadowbaneAssembler : MonoBehaviour
         // Add child meshes
         foreach (int child in renderObject.render_children)
         {
-            RenderFile mesh_ = GetRenderJson(child.ToString());
-            MeshFile meshObject_ = GetMeshJson(mesh_.polymesh_id.ToString());
+            RenderFile childRender = GetRenderJson(child.ToString());
+            MeshFile childMeshObject = GetMeshJson(childRender.polymesh_id.ToString());
             // The child's mesh file is read before this check, so it is loaded even for children
             // that are skipped.
-            if (!mesh_.render_has_texture_set)
+            if (!childRender.render_has_texture_set)
                 continue;
             // Children are named by their render id, not by an object name.
-            GameObject gameObject_ = new GameObject(child.ToString());
-            gameObject_.AddComponent<MeshFilter>();
-            gameObject_.AddComponent<MeshRenderer>();
-            Mesh mesh_f = new Mesh();
-            gameObject_.GetComponent<MeshFilter>().mesh = mesh_f;
-            mesh_f.vertices = meshObject_.mesh_vertices.ToArray();
-            mesh_f.triangles = meshObject_.mesh_indices.ToArray();
-            mesh_f.uv = meshObject_.mesh_uv.ToArray();
-            mesh_f.normals = meshObject_.mesh_normals.ToArray();
-            gameObject_.GetComponent<MeshRenderer>().materials = new Material[] { GetMaterial(mesh_.texture_id, mesh_.texture_transparent) };
+            GameObject childObject = new GameObject(child.ToString());
+            childObject.AddComponent<MeshFilter>();
+            childObject.AddComponent<MeshRenderer>();
+            Mesh childMesh = new Mesh();
+            childObject.GetComponent<MeshFilter>().mesh = childMesh;
+            childMesh.vertices = childMeshObject.mesh_vertices.ToArray();
+            childMesh.triangles = childMeshObject.mesh_indices.ToArray();
+            childMesh.uv = childMeshObject.mesh_uv.ToArray();
+            childMesh.normals = childMeshObject.mesh_normals.ToArray();
+            childObject.GetComponent<MeshRenderer>().materials = new Material[] { GetMaterial(childRender.texture_id, childRender.texture_transparent) };
             // The child's world position is the parent's render_loc plus its own render_loc, e.g.
             // (10,0,5) + (1,2,0) = (11,2,5). It is set before parenting, and assigning
             // transform.parent keeps the world position, so the offset is not applied twice.
-            gameObject_.transform.position = renderObject.render_loc + mesh_.render_loc;
-            gameObject_.transform.parent = gameObject.transform;
+            childObject.transform.position = renderObject.render_loc + childRender.render_loc;
+            childObject.transform.parent = gameObject.transform;
         }
         return gameObject;
     }
@@ -380,69 +379,69 @@ class ShadowbaneAssembler : MonoBehaviour
         }
         foreach (int level in structureObject.structure_levels)
         {
-            GameObject gameObject_ = new GameObject(level.ToString());
-            gameObject_.AddComponent<MeshFilter>();
-            gameObject_.AddComponent<MeshRenderer>();
+            GameObject levelObject = new GameObject(level.ToString());
+            levelObject.AddComponent<MeshFilter>();
+            levelObject.AddComponent<MeshRenderer>();
             // Each level value is used directly as a render file id.
-            RenderFile mesh_ = GetRenderJson(level.ToString());
-            if (!mesh_.render_has_texture_set)
+            RenderFile levelRender = GetRenderJson(level.ToString());
+            if (!levelRender.render_has_texture_set)
             {
                 // A level without a texture set is dropped together with its empty MeshFilter and
                 // MeshRenderer.
-                Destroy(gameObject_);
+                Destroy(levelObject);
                 continue;
             }
-            MeshFile meshObject_ = GetMeshJson(mesh_.polymesh_id.ToString());
+            MeshFile levelMeshObject = GetMeshJson(levelRender.polymesh_id.ToString());
 
             // Make the main mesh
-            Mesh mesh_f = new Mesh();
-            gameObject_.GetComponent<MeshFilter>().mesh = mesh_f;
-            mesh_f.vertices = meshObject_.mesh_vertices.ToArray();
-            mesh_f.triangles = meshObject_.mesh_indices.ToArray();
-            mesh_f.uv = meshObject_.mesh_uv.ToArray();
-            mesh_f.normals = meshObject_.mesh_normals.ToArray();
-            gameObject_.GetComponent<MeshRenderer>().materials = new Material[] { GetMaterial(mesh_.texture_id, mesh_.texture_transparent) };
-            gameObject_.transform.position = mesh_.render_loc;
+            Mesh levelMesh = new Mesh();
+            levelObject.GetComponent<MeshFilter>().mesh = levelMesh;
+            levelMesh.vertices = levelMeshObject.mesh_vertices.ToArray();
+            levelMesh.triangles = levelMeshObject.mesh_indices.ToArray();
+            levelMesh.uv = levelMeshObject.mesh_uv.ToArray();
+            levelMesh.normals = levelMeshObject.mesh_normals.ToArray();
+            levelObject.GetComponent<MeshRenderer>().materials = new Material[] { GetMaterial(levelRender.texture_id, levelRender.texture_transparent) };
+            levelObject.transform.position = levelRender.render_loc;
 
             // Handle structure children meshes (with colliders)
-            foreach (int child in mesh_.render_children)
+            foreach (int child in levelRender.render_children)
             {
-                RenderFile mesh_2 = GetRenderJson(child.ToString());
-                MeshFile meshObject_2 = GetMeshJson(mesh_2.polymesh_id.ToString());
-                if (!mesh_2.render_has_texture_set)
+                RenderFile childRender = GetRenderJson(child.ToString());
+                MeshFile childMeshObject = GetMeshJson(childRender.polymesh_id.ToString());
+                if (!childRender.render_has_texture_set)
                     continue;
-                GameObject gameObject_3 = new GameObject(child.ToString());
-                gameObject_3.AddComponent<MeshFilter>();
-                gameObject_3.AddComponent<MeshRenderer>();
-                Mesh mesh_5 = new Mesh();
-                gameObject_3.GetComponent<MeshFilter>().mesh = mesh_5;
-                mesh_5.vertices = meshObject_2.mesh_vertices.ToArray();
-                mesh_5.triangles = meshObject_2.mesh_indices.ToArray();
-                mesh_5.uv = meshObject_2.mesh_uv.ToArray();
-                mesh_5.normals = meshObject_2.mesh_normals.ToArray();
-                gameObject_3.GetComponent<MeshRenderer>().materials = new Material[] { GetMaterial(mesh_2.texture_id, mesh_2.texture_transparent) };
+                GameObject childObject = new GameObject(child.ToString());
+                childObject.AddComponent<MeshFilter>();
+                childObject.AddComponent<MeshRenderer>();
+                Mesh childMesh = new Mesh();
+                childObject.GetComponent<MeshFilter>().mesh = childMesh;
+                childMesh.vertices = childMeshObject.mesh_vertices.ToArray();
+                childMesh.triangles = childMeshObject.mesh_indices.ToArray();
+                childMesh.uv = childMeshObject.mesh_uv.ToArray();
+                childMesh.normals = childMeshObject.mesh_normals.ToArray();
+                childObject.GetComponent<MeshRenderer>().materials = new Material[] { GetMaterial(childRender.texture_id, childRender.texture_transparent) };
                 // The offset is from the level's render_loc, not the structure root, which stays
                 // at the origin.
-                gameObject_3.transform.position = mesh_.render_loc + mesh_2.render_loc;
-                gameObject_3.transform.parent = gameObject_.transform;
+                childObject.transform.position = levelRender.render_loc + childRender.render_loc;
+                childObject.transform.parent = levelObject.transform;
                 // Only structure levels and their children get colliders. Statics and items are
                 // display only.
-                gameObject_3.AddComponent<MeshCollider>();
-                gameObject_3.GetComponent<MeshCollider>().sharedMesh = mesh_5;
+                childObject.AddComponent<MeshCollider>();
+                childObject.GetComponent<MeshCollider>().sharedMesh = childMesh;
                 // A convex collider is built from the hull of the mesh, so doorways and other
                 // concave parts collide as if filled.
-                gameObject_3.GetComponent<MeshCollider>().convex = true;
+                childObject.GetComponent<MeshCollider>().convex = true;
             }
 
             // Add a collider to the level mesh
-            gameObject_.AddComponent<MeshCollider>();
+            levelObject.AddComponent<MeshCollider>();
             // The collider shares the same Mesh instance as the renderer, so later changes to
-            // mesh_f affect both.
-            gameObject_.GetComponent<MeshCollider>().sharedMesh = mesh_f;
-            gameObject_.GetComponent<MeshCollider>().convex = true;
+            // levelMesh affect both.
+            levelObject.GetComponent<MeshCollider>().sharedMesh = levelMesh;
+            levelObject.GetComponent<MeshCollider>().convex = true;
             // The level is parented only after all its children are built. A level skipped for
             // having no texture set was never parented.
-            gameObject_.transform.parent = gameObject.transform;
+            levelObject.transform.parent = gameObject.transform;
         }
         return gameObject;
     }
@@ -476,22 +475,22 @@ class ShadowbaneAssembler : MonoBehaviour
             gameObject.transform.position = renderObject.render_loc;
             foreach (int child in renderObject.render_children)
             {
-                RenderFile mesh_ = GetRenderJson(child.ToString());
-                MeshFile meshObject_ = GetMeshJson(mesh_.polymesh_id.ToString());
-                if (!mesh_.render_has_texture_set)
+                RenderFile childRender = GetRenderJson(child.ToString());
+                MeshFile childMeshObject = GetMeshJson(childRender.polymesh_id.ToString());
+                if (!childRender.render_has_texture_set)
                     continue;
-                GameObject gameObject_ = new GameObject(child.ToString());
-                gameObject_.AddComponent<MeshFilter>();
-                gameObject_.AddComponent<MeshRenderer>();
-                Mesh mesh_f = new Mesh();
-                gameObject_.GetComponent<MeshFilter>().mesh = mesh_f;
-                mesh_f.vertices = meshObject_.mesh_vertices.ToArray();
-                mesh_f.triangles = meshObject_.mesh_indices.ToArray();
-                mesh_f.uv = meshObject_.mesh_uv.ToArray();
-                mesh_f.normals = meshObject_.mesh_normals.ToArray();
-                gameObject_.GetComponent<MeshRenderer>().materials = new Material[] { GetMaterial(mesh_.texture_id, mesh_.texture_transparent) };
-                gameObject_.transform.position = renderObject.render_loc + mesh_.render_loc;
-                gameObject_.transform.parent = gameObject.transform;
+                GameObject childObject = new GameObject(child.ToString());
+                childObject.AddComponent<MeshFilter>();
+                childObject.AddComponent<MeshRenderer>();
+                Mesh childMesh = new Mesh();
+                childObject.GetComponent<MeshFilter>().mesh = childMesh;
+                childMesh.vertices = childMeshObject.mesh_vertices.ToArray();
+                childMesh.triangles = childMeshObject.mesh_indices.ToArray();
+                childMesh.uv = childMeshObject.mesh_uv.ToArray();
+                childMesh.normals = childMeshObject.mesh_normals.ToArray();
+                childObject.GetComponent<MeshRenderer>().materials = new Material[] { GetMaterial(childRender.texture_id, childRender.texture_transparent) };
+                childObject.transform.position = renderObject.render_loc + childRender.render_loc;
+                childObject.transform.parent = gameObject.transform;
             }
             return gameObject;
         }
