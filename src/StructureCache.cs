@@ -18,13 +18,13 @@ public class StructureCache : MonoBehaviour
 	{
 		// Find returns null when no AssetData object exists, and GetComponent then throws before
 		// the null check below can run.
-		GameLoader parentScript = GameObject.Find("AssetData").GetComponent<GameLoader>();
-		if (parentScript == null)
+		GameLoader gameLoader = GameObject.Find("AssetData").GetComponent<GameLoader>();
+		if (gameLoader == null)
 		{
 			Debug.LogError("No Data Found");
 			return null;
 		}
-		StructureData structureFile = parentScript.Structures.GetValueOrDefault(System.Convert.ToInt32(filePath));
+		StructureData structureFile = gameLoader.Structures.GetValueOrDefault(System.Convert.ToInt32(filePath));
 		if (structureFile == null) {
 			return null;
 		}
@@ -36,11 +36,11 @@ public class StructureCache : MonoBehaviour
 			Destroy(structureObj);
 			return null;
 		}
-		foreach (StructureLevel levels in structureFile.structure_levels) {
-			GameObject levelObj = new GameObject(levels.level_value.ToString());
+		foreach (StructureLevel level in structureFile.structure_levels) {
+			GameObject levelObj = new GameObject(level.level_value.ToString());
 			levelObj.AddComponent<MeshFilter>();
 			levelObj.AddComponent<MeshRenderer>();
-			RenderData renderFile = parentScript.Renders.GetValueOrDefault(levels.level_value);
+			RenderData renderFile = gameLoader.Renders.GetValueOrDefault(level.level_value);
 			// Levels without a render record or without a texture set are dropped, and the rest of
 			// the structure is still built.
 			if (renderFile == null || !renderFile.render_has_texture_set)
@@ -49,15 +49,14 @@ public class StructureCache : MonoBehaviour
 				continue;
 			}
 			MeshData renderMeshData =
-				parentScript.Meshes.GetValueOrDefault(renderFile.render_template.template_mesh.mesh_set[0].polymesh_id);;
+				gameLoader.Meshes.GetValueOrDefault(renderFile.render_template.template_mesh.mesh_set[0].polymesh_id);
 			Mesh renderMesh = new Mesh();
 			
 			levelObj.GetComponent<MeshFilter>().mesh = renderMesh;
 			List<Vector3> vertices = new List<Vector3>();
 			foreach (float[] vertex in renderMeshData.mesh_vertices)
 			{
-				Vector3 vert = new Vector3(vertex[0], vertex[1], vertex[2]);
-				vertices.Add(vert);
+				vertices.Add(new Vector3(vertex[0], vertex[1], vertex[2]));
 			}
 			
 			renderMesh.vertices = vertices.ToArray();
@@ -68,16 +67,14 @@ public class StructureCache : MonoBehaviour
 			List<Vector2> uvs = new List<Vector2>();
 			foreach (float[] uv in renderMeshData.mesh_uv)
 			{
-				Vector2 coord = new Vector2(uv[0], uv[1]);
-				uvs.Add(coord);
+				uvs.Add(new Vector2(uv[0], uv[1]));
 			}
             
 			renderMesh.uv = uvs.ToArray();
 			List<Vector3> normals = new List<Vector3>();
 			foreach (float[] normal in renderMeshData.mesh_normals)
 			{
-				Vector3 surfaceNormal = new Vector3(normal[0], normal[1], normal[2]);
-				normals.Add(surfaceNormal);
+				normals.Add(new Vector3(normal[0], normal[1], normal[2]));
 			}
 			
 			renderMesh.normals = normals.ToArray();
@@ -97,12 +94,12 @@ public class StructureCache : MonoBehaviour
 
 			foreach (int child in renderFile.render_children)
 			{
-				RenderData subRenderFile = parentScript.Renders.GetValueOrDefault(child);
+				RenderData subRenderFile = gameLoader.Renders.GetValueOrDefault(child);
 				// A child id with no render record is skipped, as a level without one is.
 				if (subRenderFile == null) {
 					continue;
 				}
-				MeshData subRenderMeshData = parentScript.Meshes.GetValueOrDefault(subRenderFile.render_template.template_mesh.mesh_set[0].polymesh_id); 
+				MeshData subRenderMeshData = gameLoader.Meshes.GetValueOrDefault(subRenderFile.render_template.template_mesh.mesh_set[0].polymesh_id); 
 				  
 				if (subRenderFile.render_has_texture_set) { 
 					GameObject childObj = new GameObject(child.ToString());
@@ -117,8 +114,7 @@ public class StructureCache : MonoBehaviour
 					List<Vector3> subVertices = new List<Vector3>();
 					foreach (float[] vertex in subRenderMeshData.mesh_vertices)
 					{
-						Vector3 vert = new Vector3(vertex[0], vertex[1], vertex[2]);
-						subVertices.Add(vert);
+						subVertices.Add(new Vector3(vertex[0], vertex[1], vertex[2]));
 					}
                     
 					subRenderMesh.vertices = subVertices.ToArray();
@@ -127,16 +123,14 @@ public class StructureCache : MonoBehaviour
 					List<Vector2> subUVs = new List<Vector2>();
 					foreach (float[] uv in subRenderMeshData.mesh_uv)
 					{
-						Vector2 coord = new Vector2(uv[0], uv[1]);
-						subUVs.Add(coord);
+						subUVs.Add(new Vector2(uv[0], uv[1]));
 					}
                     
 					subRenderMesh.uv = subUVs.ToArray();
 					List<Vector3> subNormals = new List<Vector3>();
 					foreach (float[] normal in subRenderMeshData.mesh_normals)
 					{
-						Vector3 surfaceNormal = new Vector3(normal[0], normal[1], normal[2]);
-						subNormals.Add(surfaceNormal);
+						subNormals.Add(new Vector3(normal[0], normal[1], normal[2]));
 					}
 					
 					subRenderMesh.normals = subNormals.ToArray();
@@ -175,18 +169,18 @@ public class StructureCache : MonoBehaviour
 	/// </summary>
 	public static GameObject CreateStatic(string filePath)
 	{
-		GameLoader parentScript = GameObject.Find("AssetData").GetComponent<GameLoader>();
-		if (parentScript == null)
+		GameLoader gameLoader = GameObject.Find("AssetData").GetComponent<GameLoader>();
+		if (gameLoader == null)
 		{
 			Debug.LogError("No Data Found");
 			return null;
 		}
-		StaticData staticFile = parentScript.GetComponent<GameLoader>().Statics.GetValueOrDefault(System.Convert.ToInt32(filePath));
+		StaticData staticFile = gameLoader.Statics.GetValueOrDefault(System.Convert.ToInt32(filePath));
 		if (staticFile == null) {
 			return null;
 		}
 
-		RenderData renderFile = parentScript.GetComponent<GameLoader>().Renders.GetValueOrDefault(staticFile.obj_render_object);
+		RenderData renderFile = gameLoader.Renders.GetValueOrDefault(staticFile.obj_render_object);
 		if (renderFile == null || !renderFile.render_has_texture_set)
 		{
 			return null;
@@ -195,15 +189,14 @@ public class StructureCache : MonoBehaviour
 		staticObj.AddComponent<MeshFilter>();
 		staticObj.AddComponent<MeshRenderer>();
 		MeshData renderMeshData =
-			parentScript.GetComponent<GameLoader>().Meshes.GetValueOrDefault(renderFile.render_template.template_mesh.mesh_set[0].polymesh_id);;
+			gameLoader.Meshes.GetValueOrDefault(renderFile.render_template.template_mesh.mesh_set[0].polymesh_id);
 		Mesh renderMesh = new Mesh();
         
 		staticObj.GetComponent<MeshFilter>().mesh = renderMesh;
 		List<Vector3> vertices = new List<Vector3>();
 		foreach (float[] vertex in renderMeshData.mesh_vertices)
 		{
-			Vector3 vert = new Vector3(vertex[0], vertex[1], vertex[2]);
-			vertices.Add(vert);
+			vertices.Add(new Vector3(vertex[0], vertex[1], vertex[2]));
 		}
         
 		renderMesh.vertices = vertices.ToArray();
@@ -212,16 +205,14 @@ public class StructureCache : MonoBehaviour
 		List<Vector2> uvs = new List<Vector2>();
 		foreach (float[] uv in renderMeshData.mesh_uv)
 		{
-			Vector2 coord = new Vector2(uv[0], uv[1]);
-			uvs.Add(coord);
+			uvs.Add(new Vector2(uv[0], uv[1]));
 		}
             
 		renderMesh.uv = uvs.ToArray();
 		List<Vector3> normals = new List<Vector3>();
 		foreach (float[] normal in renderMeshData.mesh_normals)
 		{
-			Vector3 surfaceNormal = new Vector3(normal[0], normal[1], normal[2]);
-			normals.Add(surfaceNormal);
+			normals.Add(new Vector3(normal[0], normal[1], normal[2]));
 		}
 		
 		renderMesh.normals = normals.ToArray();
@@ -240,11 +231,11 @@ public class StructureCache : MonoBehaviour
 
 		foreach (int child in renderFile.render_children)
 		{
-			RenderData subRenderFile = parentScript.Renders.GetValueOrDefault(child);
+			RenderData subRenderFile = gameLoader.Renders.GetValueOrDefault(child);
 			if (subRenderFile == null) {
 				continue;
 			}
-			MeshData subRenderMeshData = parentScript.Meshes.GetValueOrDefault(subRenderFile.render_template.template_mesh.mesh_set[0].polymesh_id); 
+			MeshData subRenderMeshData = gameLoader.Meshes.GetValueOrDefault(subRenderFile.render_template.template_mesh.mesh_set[0].polymesh_id); 
 			  
 			if (subRenderFile.render_has_texture_set) { 
 				GameObject childObj = new GameObject(child.ToString());
@@ -259,8 +250,7 @@ public class StructureCache : MonoBehaviour
 				List<Vector3> subVertices = new List<Vector3>();
 				foreach (float[] vertex in subRenderMeshData.mesh_vertices)
 				{
-					Vector3 vert = new Vector3(vertex[0], vertex[1], vertex[2]);
-					subVertices.Add(vert);
+					subVertices.Add(new Vector3(vertex[0], vertex[1], vertex[2]));
 				}
                 
 				subRenderMesh.vertices = subVertices.ToArray();
@@ -269,16 +259,14 @@ public class StructureCache : MonoBehaviour
 				List<Vector2> subUVs = new List<Vector2>();
 				foreach (float[] uv in subRenderMeshData.mesh_uv)
 				{
-					Vector2 coord = new Vector2(uv[0], uv[1]);
-					subUVs.Add(coord);
+					subUVs.Add(new Vector2(uv[0], uv[1]));
 				}
                 
 				subRenderMesh.uv = subUVs.ToArray();
 				List<Vector3> subNormals = new List<Vector3>();
 				foreach (float[] normal in subRenderMeshData.mesh_normals)
 				{
-					Vector3 surfaceNormal = new Vector3(normal[0], normal[1], normal[2]);
-					subNormals.Add(surfaceNormal);
+					subNormals.Add(new Vector3(normal[0], normal[1], normal[2]));
 				}
 				
 				subRenderMesh.normals = subNormals.ToArray();

@@ -9,14 +9,14 @@ public class ZoneCache : MonoBehaviour
 	/// </summary>
 	public GameObject CreateZone(int id)
 	{
-		GameLoader parentScript = GameObject.Find("AssetData").GetComponent<GameLoader>();
-		if (parentScript == null)
+		GameLoader gameLoader = GameObject.Find("AssetData").GetComponent<GameLoader>();
+		if (gameLoader == null)
 		{
 			Debug.LogError("No Data Found");
 			return null;
 		}
 		// Zones absent from the loader's table give null here rather than throwing.
-		ZoneData zoneFile = parentScript.Zones.GetValueOrDefault(id);
+		ZoneData zoneFile = gameLoader.Zones.GetValueOrDefault(id);
 		if (zoneFile == null)
 		{
 			Debug.LogError("No zoneFile Found");
@@ -29,10 +29,10 @@ public class ZoneCache : MonoBehaviour
 			PropBasicZone basicData = prop.prop_data.prop_basic_zone;
 			GameObject propObj = null;
 
-			if (parentScript.Structures.ContainsKey(basicData.basic_zone_template_id))
+			if (gameLoader.Structures.ContainsKey(basicData.basic_zone_template_id))
 			{
 				propObj = StructureCache.CreateStructure(basicData.basic_zone_template_id.ToString());
-			}else if (parentScript.Statics.ContainsKey(basicData.basic_zone_template_id))
+			}else if (gameLoader.Statics.ContainsKey(basicData.basic_zone_template_id))
 			{
 				propObj = StructureCache.CreateStatic(basicData.basic_zone_template_id.ToString());
 			}
