@@ -34,7 +34,7 @@ public class ZoneGenerator : MonoBehaviour
     /// </summary>
     void LoadZone(int id)
     {
-        // 1. Load and parse CZONE data
+        // Load and parse CZONE data
 
         var json = Resources.Load<TextAsset>($"CZONE/{id}");
         if (json != null)
@@ -49,7 +49,7 @@ public class ZoneGenerator : MonoBehaviour
             {
 
 
-                // 2. Generate terrain
+                // Generate terrain
 
                 var terrainGO = GenerateTerrainFromZone(zoneData);
                 // Terrain origin is its corner, so shifting by the radii centres it on this
@@ -60,16 +60,16 @@ public class ZoneGenerator : MonoBehaviour
                 terrainGO.transform.parent = this.transform;
 
 
-                // 5. WATER
+                // Water
                 if (zoneData.zone_has_water)
                 {
                     if (spawnWater)
                     {
-                        var watero = generateWater(zoneData);
-                        watero.transform.parent = terrainGO.transform;
+                        var waterObj = generateWater(zoneData);
+                        waterObj.transform.parent = terrainGO.transform;
                         // Adding the radii back puts the water cube's centre on the zone centre,
                         // since a primitive cube is centred on its pivot.
-                        watero.transform.position = terrainGO.transform.position + new Vector3(zoneData.zone_major_radius, 0, zoneData.zone_minor_radius);
+                        waterObj.transform.position = terrainGO.transform.position + new Vector3(zoneData.zone_major_radius, 0, zoneData.zone_minor_radius);
                     }
                 }
             }
@@ -85,7 +85,7 @@ public class ZoneGenerator : MonoBehaviour
         }
 
 
-        // 3. Place static/structure objects
+        // Place static/structure objects
         try
         {
             // A failure here is logged but terraform still runs afterwards.
@@ -96,7 +96,7 @@ public class ZoneGenerator : MonoBehaviour
             Debug.Log(" FAILED TO POPULATE PROPS FOR ZONE: " + zoneData.zone_name);
         }
 
-        // 4. Terraform
+        // Terraform
         terraform(zoneData);
     }
 
@@ -160,18 +160,18 @@ public class ZoneGenerator : MonoBehaviour
         foreach(var prop in zoneData.zone_prop_info)
         {
             PropBasicZone propData = prop.prop_data.prop_basic_zone;
-            GameObject goo = ShadowbaneAssembler.CreateStructure(propData.basic_zone_template_id.ToString());
+            GameObject propObj = ShadowbaneAssembler.CreateStructure(propData.basic_zone_template_id.ToString());
             // An id with no structure file is skipped, so the remaining props are still placed.
-            if (goo == null)
+            if (propObj == null)
             {
                 continue;
             }
-            goo.transform.position = transform.position + new Vector3(propData.basic_zone_spawn_location[0], 0, propData.basic_zone_spawn_location[2]);
+            propObj.transform.position = transform.position + new Vector3(propData.basic_zone_spawn_location[0], 0, propData.basic_zone_spawn_location[2]);
             // Radians to degrees plus a half turn, e.g. 0.5 rad becomes about 28.6 + 180 = 208.6
             // degrees.
-            float rot = propData.basic_zone_y_rot * (180.0f / UnityEngine.Mathf.PI) + 180.0f;
-            goo.transform.rotation = Quaternion.Euler(0, rot, 0);
-                goo.transform.parent = this.transform;
+            float rot = propData.basic_zone_y_rot * Mathf.Rad2Deg + 180.0f;
+            propObj.transform.rotation = Quaternion.Euler(0, rot, 0);
+            propObj.transform.parent = this.transform;
         }
     }
 
@@ -353,20 +353,20 @@ public class ZoneGenerator : MonoBehaviour
     }
     static GameObject generateWater(ZoneData zoneData)
     {
-        GameObject goo = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        GameObject waterObj = GameObject.CreatePrimitive(PrimitiveType.Cube);
         // Trigger plus Ignore Raycast keeps the water volume from blocking movement and ray hits.
-        goo.GetComponent<BoxCollider>().isTrigger = true;
-        goo.layer = LayerMask.NameToLayer("Ignore Raycast");
+        waterObj.GetComponent<BoxCollider>().isTrigger = true;
+        waterObj.layer = LayerMask.NameToLayer("Ignore Raycast");
         var water = zoneData.zone_water;
-        Material matt = StructureCache.GetMaterial(water.water_texture, "ALPHA");
+        Material waterMat = StructureCache.GetMaterial(water.water_texture, "ALPHA");
         // water_color must hold at least four values in RGBA order.
-        matt.color = new Color(water.water_color[0], water.water_color[1], water.water_color[2], water.water_color[3]);
-        matt.mainTextureScale = new Vector2(100f, 100f);
-        goo.GetComponent<MeshRenderer>().materials = new Material[] { matt };
+        waterMat.color = new Color(water.water_color[0], water.water_color[1], water.water_color[2], water.water_color[3]);
+        waterMat.mainTextureScale = new Vector2(100f, 100f);
+        waterObj.GetComponent<MeshRenderer>().materials = new Material[] { waterMat };
         // Height is 75% of terrain_max_y, and since the cube is centred its top sits at half of
         // that above its centre.
-        goo.transform.localScale = new Vector3(zoneData.zone_terrain_gen.terrain_x_size, zoneData.zone_terrain_gen.terrain_max_y*0.75f, zoneData.zone_terrain_gen.terrain_z_size);
-        return goo;
+        waterObj.transform.localScale = new Vector3(zoneData.zone_terrain_gen.terrain_x_size, zoneData.zone_terrain_gen.terrain_max_y*0.75f, zoneData.zone_terrain_gen.terrain_z_size);
+        return waterObj;
 
     }
 
@@ -378,31 +378,31 @@ public class ZoneGenerator : MonoBehaviour
     {
         foreach (var prop in zoneData.zone_prop_info)
         {
-            GameObject ah = null;
+            GameObject propObj = null;
             if (Resources.Load<TextAsset>("COBJECTS/STATIC/" + prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString()) != null)
             {
-                ah = ShadowbaneAssembler.CreateStatic(prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString());
+                propObj = ShadowbaneAssembler.CreateStatic(prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString());
             }
 
             if (Resources.Load<TextAsset>("COBJECTS/STRUCTURE/" + prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString()) != null)
             {
-                if (ah != null)
+                if (propObj != null)
                 {
-                    Destroy(ah);
+                    Destroy(propObj);
                 }
-                ah = ShadowbaneAssembler.CreateStructure(prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString());
+                propObj = ShadowbaneAssembler.CreateStructure(prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString());
             }
 
             if (Resources.Load<TextAsset>("COBJECTS/ASSETSTRUCTURE/" + prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString()) != null)
             {
-                if (ah != null)
+                if (propObj != null)
                 {
-                    Destroy(ah);
+                    Destroy(propObj);
                 }
-                ah = ShadowbaneAssembler.CreateStructure(prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString());
+                propObj = ShadowbaneAssembler.CreateStructure(prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString());
             }
 
-            if (ah == null)
+            if (propObj == null)
             {
                 Debug.LogError("NO PROP FOUND FOR ID: " + prop.prop_data.prop_basic_zone.basic_zone_template_id.ToString());
                 // Skipped, so the remaining props are still placed.
@@ -410,15 +410,14 @@ public class ZoneGenerator : MonoBehaviour
                 
             }
             float propRotation = prop.prop_data.prop_basic_zone.basic_zone_y_rot;
-            ah.transform.rotation = Quaternion.AngleAxis(propRotation * (180.0f / Mathf.PI), Vector3.up);
-            ah.transform.localScale = new Vector3(1f, 1f, 1f);
+            propObj.transform.rotation = Quaternion.AngleAxis(propRotation * Mathf.Rad2Deg, Vector3.up);
+            propObj.transform.localScale = new Vector3(1f, 1f, 1f);
             // Parenting after setting scale keeps the local scale at 1 only when the zone itself
             // is unscaled.
-            ah.transform.parent = zone;
+            propObj.transform.parent = zone;
 
             float[] position = prop.prop_data.prop_basic_zone.basic_zone_spawn_location;
-            Vector3 _pos = new Vector3(position[0], 0f, position[2]);
-            ah.transform.position = zone.position + _pos;
+            propObj.transform.position = zone.position + new Vector3(position[0], 0f, position[2]);
 
         }
 
