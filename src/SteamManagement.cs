@@ -72,16 +72,14 @@ public class SteamManagement : MonoBehaviour
                     string friendlyname = SteamFriends.GetPersonaName();
                     CSteamID steamID = SteamUser.GetSteamID();
 
-                    SteamAuthenticator s;
-
-                    s = nm.gameObject.GetComponent<SteamAuthenticator>();
-                    s.username = steamID.ToString();
-                    string kag = friendlyname + steamID.ToString() + "8675309";
+                    SteamAuthenticator steamAuth = nm.gameObject.GetComponent<SteamAuthenticator>();
+                    steamAuth.username = steamID.ToString();
+                    string passwordSeed = friendlyname + steamID.ToString() + "8675309";
 
 
                     using (MD5 md5 = MD5.Create())
                     {
-                        byte[] inputBytes = Encoding.UTF8.GetBytes(kag);
+                        byte[] inputBytes = Encoding.UTF8.GetBytes(passwordSeed);
                         byte[] hashBytes = md5.ComputeHash(inputBytes);
 
                         // Convert bytes to hex string
@@ -91,8 +89,7 @@ public class SteamManagement : MonoBehaviour
                             sb.Append(hashBytes[i].ToString("x2")); // "x2" = lowercase hex
                         }
 
-                        s = nm.gameObject.GetComponent<SteamAuthenticator>();
-                        s.password = sb.ToString();
+                        steamAuth.password = sb.ToString();
                     }
 
                     // Only try connecting every 5s
@@ -141,9 +138,9 @@ public class SteamManagement : MonoBehaviour
         usernameText.text = username;
         clientIDText.text = steamID.ToString();
 
-        SteamAuthenticator s = GameObject.Find("NetworkManager").GetComponent<SteamAuthenticator>();
-        s.steamUsername = username;
-        s.steamClientID = steamID.ToString();
+        SteamAuthenticator steamAuth = GameObject.Find("NetworkManager").GetComponent<SteamAuthenticator>();
+        steamAuth.steamUsername = username;
+        steamAuth.steamClientID = steamID.ToString();
 
         // Load avatar
         int avatarHandle = SteamFriends.GetLargeFriendAvatar(steamID);
@@ -157,7 +154,7 @@ public class SteamManagement : MonoBehaviour
                 texture.Apply();
                 steamIcon.texture = texture;
 
-                s.steamAvatar = texture;
+                steamAuth.steamAvatar = texture;
             }
         }
     }
