@@ -34,7 +34,7 @@ public class LobbyManager : MonoBehaviour
     /// Camera yaw target in degrees; Update sets it to -38 while the lobby shows and 0 while
     /// creation shows, and keeps the last value if neither is active.
     /// </summary>
-    private float targetX = -38f;
+    private float targetYaw = -38f;
 
     void Start()
     {
@@ -54,11 +54,11 @@ public class LobbyManager : MonoBehaviour
     {
         if (LobbyStuff.activeSelf == true)
         {
-            targetX = -38f;
+            targetYaw = -38f;
         }
         else if (CreationStuff.activeSelf == true)
         {
-            targetX = 0f;
+            targetYaw = 0f;
         }
 
         // Get current Y rotation
@@ -70,15 +70,15 @@ public class LobbyManager : MonoBehaviour
 
         // After the fold above, yaw lies in (-180, 180], so MoveTowards takes the short way to -38
         // instead of going round from 322.
-        float currentX = currentEulerAngles.y;
+        float currentYaw = currentEulerAngles.y;
 
         // Smoothly move towards target Y rotation
-        float newX = Mathf.MoveTowards(currentX, targetX, rotationSpeed * Time.deltaTime);
+        float newYaw = Mathf.MoveTowards(currentYaw, targetYaw, rotationSpeed * Time.deltaTime);
 
         // Apply new rotation with the original X and Z values
         Camera.main.transform.localEulerAngles = new Vector3(
             currentEulerAngles.x,
-            newX,
+            newYaw,
             currentEulerAngles.z
         );
 
@@ -194,7 +194,7 @@ public class LobbyManager : MonoBehaviour
     {
         if (characters.Count > id)
         {
-            selectedCharacter = characters.ToArray()[id];
+            selectedCharacter = characters[id];
             updateCharacter();
             playButton.SetActive(true);
         }
