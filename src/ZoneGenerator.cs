@@ -73,7 +73,7 @@ public class ZoneGenerator : MonoBehaviour
                     }
                 }
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 Debug.Log(" FAILED TO BUILD TERRAIN OR WATER FOR ZONE: " + zoneData.zone_name);
             }
@@ -91,7 +91,7 @@ public class ZoneGenerator : MonoBehaviour
             // A failure here is logged but terraform still runs afterwards.
             populateProps(zoneData, this.transform);
         }
-        catch(Exception e)
+        catch(Exception)
         {
             Debug.Log(" FAILED TO POPULATE PROPS FOR ZONE: " + zoneData.zone_name);
         }
@@ -116,7 +116,7 @@ public class ZoneGenerator : MonoBehaviour
                 {
                     spawned = ShadowbaneAssembler.CreateStatic(obj.terrain_object_id.ToString());
                 }
-                catch(Exception e)
+                catch(Exception)
                 {
                 }
 
@@ -127,7 +127,7 @@ public class ZoneGenerator : MonoBehaviour
                     {
                         spawned = ShadowbaneAssembler.CreateStructure(obj.terrain_object_id.ToString());
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                     }
                 }
